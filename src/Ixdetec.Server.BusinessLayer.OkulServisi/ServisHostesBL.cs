@@ -28,7 +28,7 @@ namespace Ixdetec.Server.BusinessLayer.OkulServisi
             try
             {
                 return
-                    GetEntities<OGRENCI_SERVIS_EYLEM>("HOSTES_ID = @HOSTES_ID AND EYLEM = 'BILDI' AND EYLEM <> 'INDI'",
+                    GetEntities<OGRENCI_SERVIS_EYLEM>("HOSTES_ID = @HOSTES_ID AND EYLEM = 'BINDI' AND EYLEM <> 'INDI'",
                         new CreaParameter("@HOSTES_ID", hostesId));
             }
             catch (Exception ex)

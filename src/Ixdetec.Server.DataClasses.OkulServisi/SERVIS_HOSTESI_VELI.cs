@@ -1,0 +1,9 @@
+namespace Ixdetec.Server.DataClasses.OkulServisi
+{
+    public class SERVIS_HOSTESI_VELI
+    {
+        public int ID { get; set; }
+        public string ADI { get; set; }
+        public int LS_FIRMA_ID { get; set; }
+    }
+}
