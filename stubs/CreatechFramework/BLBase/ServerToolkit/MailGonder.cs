@@ -17,14 +17,7 @@ namespace CreatechFramework.BLBase.ServerToolkit
 
         public void mailGonder()
         {
-            try
-            {
-                Outbox.Yaz("MAIL", String.Join(",", mailAdres), konu + ": " + msj);
-            }
-            finally
-            {
-                Outbox.Gonderildi();
-            }
+            Outbox.Gonder("MAIL", String.Join(",", mailAdres), konu + ": " + msj);
         }
     }
 }

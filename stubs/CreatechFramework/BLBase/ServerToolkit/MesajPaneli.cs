@@ -13,14 +13,7 @@ namespace CreatechFramework.BLBase.ServerToolkit
 
         public void smsGonder()
         {
-            try
-            {
-                Outbox.Yaz("SMS", number1, msj);
-            }
-            finally
-            {
-                Outbox.Gonderildi();
-            }
+            Outbox.Gonder("SMS", number1, msj);
         }
     }
 }

@@ -30,9 +30,19 @@ namespace CreatechFramework.BLBase.ServerToolkit
             Interlocked.Increment(ref bekleyen);
         }
 
-        internal static void Gonderildi()
+        /// <summary>
+        /// Hazirla ile beklenen mesajı gönderir
+        /// </summary>
+        internal static void Gonder(string tur, string adres, string metin)
         {
-            Interlocked.Decrement(ref bekleyen);
+            try
+            {
+                Yaz(tur, adres, metin);
+            }
+            finally
+            {
+                Interlocked.Decrement(ref bekleyen);
+            }
         }
 
         /// <summary>

@@ -13,14 +13,7 @@ namespace CreatechFramework.BLBase.ServerToolkit
 
         public void sesliAra()
         {
-            try
-            {
-                Outbox.Yaz("SESLI", number, msj);
-            }
-            finally
-            {
-                Outbox.Gonderildi();
-            }
+            Outbox.Gonder("SESLI", number, msj);
         }
     }
 }
