@@ -6,6 +6,7 @@ using System.Linq;
 using System.Data;
 using System.Security.Cryptography;
 using CreatechFramework.BLBase;
+using CreatechFramework.BLBase.ServerToolkit;
 using CreatechFramework.CommonClasses;
 using CreatechFramework.IDatabase;
 using Ixdetec.Server.DataClasses.OkulServisi;
@@ -289,9 +290,19 @@ namespace Ixdetec.Server.BusinessLayer.OkulServisi
 
                 SERVIS_HOSTESI_VELI[] data = GetEntities<SERVIS_HOSTESI_VELI>("ID = @ID", new CreaParameter("@ID", LsSession.KULLANICI_ID));
 
-                if (data != null && data.Length > 0)
+                string gsm = string.Empty;
+                IDataReader dr = Db.GetDataReader("SELECT GSM_NO FROM IXDETEC.DBO.LS_KULLANICI WHERE ID = @ID", new CreaParameter("ID", LsSession.KULLANICI_ID));
+                if (dr.Read())
+                {
+                    gsm = (dr["GSM_NO"] == DBNull.Value ? "" : (string)dr["GSM_NO"]);
+                }
+                dr.Close();
+                Db.CloseConnection();
+
+                if (data != null && data.Length > 0 && !string.IsNullOrEmpty(gsm))
                 {
                     Db.CommitTransaction();
+                    new MesajPaneli { msj = "Ixdetec Servis Takip Sistemi yeni şifreniz: " + sifre, number1 = gsm }.smsGonder();
                     return "Şifreniz kayıtlı telefonunuza gönderilmiştir 1";
                 }
                 Db.RollbackTransaction();

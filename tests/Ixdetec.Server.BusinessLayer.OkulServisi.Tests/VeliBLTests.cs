@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using CreatechFramework.BLBase.ServerToolkit;
 using CreatechFramework.CommonClasses;
 using Ixdetec.Server.DataClasses.OkulServisi;
 using Xunit;
@@ -104,15 +106,20 @@ namespace Ixdetec.Server.BusinessLayer.OkulServisi.Tests
             CreaParameter id = new CreaParameter("ID", Veli);
             Assert.Equal(2, Deger<int>("SELECT SIFREMI_UNUTTUM_SAYI FROM LS_KULLANICI WHERE ID = @ID", id));
             Assert.NotNull(Deger<DateTime?>("SELECT SIFREMI_UNUTTUM_SON_TARIH FROM LS_KULLANICI WHERE ID = @ID", id));
-            Assert.InRange(int.Parse(Deger<string>("SELECT SIFRE FROM LS_KULLANICI WHERE ID = @ID", id)), 1, 9999);
+            string sifre = Deger<string>("SELECT SIFRE FROM LS_KULLANICI WHERE ID = @ID", id);
+            Assert.InRange(int.Parse(sifre), 1, 9999);
+            Assert.Contains("SMS\t0555" + Oturum.LS_FIRMA_ID + "\tIxdetec Servis Takip Sistemi yeni şifreniz: " + sifre, File.ReadAllLines(Outbox.Dosya));
         }
 
         [Fact]
-        public void GetSifremiUnuttum_without_an_account_in_the_company_changes_nothing()
+        public void GetSifremiUnuttum_without_an_account_in_the_company_or_a_phone_changes_nothing()
         {
             Assert.Equal("Hata oluştu lütfen tekrar deneyiniz. 3", veliBL.GetSifremiUnuttum());
+            Ekle("SERVIS_HOSTESI_VELI", new { ID = Hostes, ADI = "Hostes", LS_FIRMA_ID = Oturum.LS_FIRMA_ID });
+            Assert.Equal("Hata oluştu lütfen tekrar deneyiniz. 3", new VeliBL(new LsSession { LS_FIRMA_ID = Oturum.LS_FIRMA_ID, KULLANICI_ID = Hostes }).GetSifremiUnuttum());
 
             Assert.Equal("eski", Deger<string>("SELECT SIFRE FROM LS_KULLANICI WHERE ID = @ID", new CreaParameter("ID", Veli)));
+            Assert.Equal("hostes", Deger<string>("SELECT SIFRE FROM LS_KULLANICI WHERE ID = @ID", new CreaParameter("ID", Hostes)));
         }
 
         [Fact]
