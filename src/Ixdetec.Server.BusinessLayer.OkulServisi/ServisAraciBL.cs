@@ -48,6 +48,7 @@ namespace Ixdetec.Server.BusinessLayer.OkulServisi
                 string sql = @"
 SELECT TOP 1
 O.YOLCULUK_ID,
+O.SERVIS_ARACI_ID,
 O.EV_OKUL
 FROM OGRENCI_SERVIS_EYLEM AS O
 WHERE 
@@ -86,6 +87,7 @@ AND O.OGRENCI_ID = OG.ID
                 {
                     yolculukId = dr["YOLCULUK_ID"] == DBNull.Value ? "" : (string)dr["YOLCULUK_ID"];
                     evOkul = dr["EV_OKUL"] == DBNull.Value ? 0 : (int)dr["EV_OKUL"];
+                    servisId = dr["SERVIS_ARACI_ID"] == DBNull.Value ? 0 : (int)dr["SERVIS_ARACI_ID"];
                 }
                 dr.Close();
                 Db.CloseConnection();
@@ -288,7 +290,7 @@ AND O.OGRENCI_ID = OG.ID
                     }
                 }
 
-                List<OGRENCI_SERVIS_EYLEM> listServisEylem = base.GetEntities<OGRENCI_SERVIS_EYLEM>("YOLCULUK_ID = @YOLCULUK_ID AND EYLEM <> 'GELMEDI'",
+                List<OGRENCI_SERVIS_EYLEM> listServisEylem = base.GetEntities<OGRENCI_SERVIS_EYLEM>("YOLCULUK_ID = @YOLCULUK_ID AND EYLEM <> 'GELMEDI' AND OGRENCI_ID NOT IN (SELECT OGRENCI_ID FROM OGRENCI_SERVIS_EYLEM WHERE YOLCULUK_ID = @YOLCULUK_ID AND EYLEM = 'INDI')",
                     new CreaParameter("YOLCULUK_ID", yolculukId)).ToList();
 
                 if (listServisEylem != null && listServisEylem.Count > 0)
@@ -865,8 +867,8 @@ AND V.VELI_ID = @VELI_ID
                         ",
                                                         new CreaParameter("OGRENCI_ID", ogrenci.ID),
                                                         new CreaParameter("YOLCULUK_ID", yolculukId),
-                                                        new CreaParameter("AYAR_ID", 0),
-                                                        new CreaParameter("VELI_ID", ogrenci.ID));
+                                                        new CreaParameter("AYAR_ID", veliAyarlari[j].AYARLAR_ID),
+                                                        new CreaParameter("VELI_ID", veliler[i].VELI_ID));
 
                                 if (dr.Read())
                                 {
@@ -899,7 +901,7 @@ AND V.VELI_ID = @VELI_ID
 
                                         if (gonderilenBildirimler != null && gonderilenBildirimler.Length > 0)
                                         {
-                                            return true;
+                                            continue;
                                         }
 
                                         string mesaj = "Merhaba, Servis " + adresAdi + " Adresine Gelmek Üzere";
@@ -1462,6 +1464,10 @@ AND V.VELI_ID = @VELI_ID
                                         new CreaParameter("VELI_ID", veliler[i].VELI_ID),
                                         new CreaParameter("AYAR_ID", veliAyarlari[j].AYARLAR_ID));
 
+                                    if (gonderilenBildirimler != null && gonderilenBildirimler.Length > 0)
+                                    {
+                                        continue;
+                                    }
 
                                     string mesaj = ogrenci.ADI + " " + ogrenci.SOYADI + " Güvenli bir şekilde servise bindi, Okula gidiyor";
                                     
@@ -1566,6 +1572,10 @@ AND V.VELI_ID = @VELI_ID
                                         new CreaParameter("VELI_ID", veliler[i].VELI_ID),
                                         new CreaParameter("AYAR_ID", veliAyarlari[j].AYARLAR_ID));
 
+                                    if (gonderilenBildirimler != null && gonderilenBildirimler.Length > 0)
+                                    {
+                                        continue;
+                                    }
 
                                     string mesaj = ogrenci.ADI + " " + ogrenci.SOYADI + " Güvenli bir şekilde servisten indi, Okula vardı";
 
@@ -1669,6 +1679,10 @@ AND V.VELI_ID = @VELI_ID
                                         new CreaParameter("VELI_ID", veliler[i].VELI_ID),
                                         new CreaParameter("AYAR_ID", veliAyarlari[j].AYARLAR_ID));
 
+                                    if (gonderilenBildirimler != null && gonderilenBildirimler.Length > 0)
+                                    {
+                                        continue;
+                                    }
 
                                     string mesaj = ogrenci.ADI + " " + ogrenci.SOYADI + " Okula gitmedi";
 
@@ -1773,6 +1787,10 @@ AND V.VELI_ID = @VELI_ID
                                         new CreaParameter("VELI_ID", veliler[i].VELI_ID),
                                         new CreaParameter("AYAR_ID", veliAyarlari[j].AYARLAR_ID));
 
+                                    if (gonderilenBildirimler != null && gonderilenBildirimler.Length > 0)
+                                    {
+                                        continue;
+                                    }
 
                                     string mesaj = ogrenci.ADI + " " + ogrenci.SOYADI + " Güvenli bir şekilde servise bindi, Eve geliyor";
 
@@ -1877,6 +1895,10 @@ AND V.VELI_ID = @VELI_ID
                                         new CreaParameter("VELI_ID", veliler[i].VELI_ID),
                                         new CreaParameter("AYAR_ID", veliAyarlari[j].AYARLAR_ID));
 
+                                    if (gonderilenBildirimler != null && gonderilenBildirimler.Length > 0)
+                                    {
+                                        continue;
+                                    }
 
                                     string mesaj = ogrenci.ADI + " " + ogrenci.SOYADI + " Güvenli bir şekilde servisten indi, Eve vardı";
 
@@ -1981,6 +2003,10 @@ AND V.VELI_ID = @VELI_ID
                                         new CreaParameter("VELI_ID", veliler[i].VELI_ID),
                                         new CreaParameter("AYAR_ID", veliAyarlari[j].AYARLAR_ID));
 
+                                    if (gonderilenBildirimler != null && gonderilenBildirimler.Length > 0)
+                                    {
+                                        continue;
+                                    }
 
                                     string mesaj = ogrenci.ADI + " " + ogrenci.SOYADI + " Eve gelmedi";
 
