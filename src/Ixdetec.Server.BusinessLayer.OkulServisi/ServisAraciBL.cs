@@ -94,10 +94,6 @@ AND O.OGRENCI_ID = OG.ID
 
                 complexData.OGRENCILER = GetServisAracindakiOgrenciler(yolculukId, guzergahId);
 
-                string servisAdi = String.Empty;
-                string plaka = String.Empty;
-                string hostesAdi = String.Empty;
-
                 if (yolculukId == "")
                 {
                     complexData.YOLCULUK_ID = Guid.NewGuid().ToString();
@@ -131,10 +127,6 @@ AND O.OGRENCI_ID = OG.ID
                 COMPLEX_OGRENCI_EYLEM_KAYIT result = new COMPLEX_OGRENCI_EYLEM_KAYIT();
 
                 OGRENCI_SERVIS_EYLEM[] ogrenciEylemTemp = GetOgrenciServisEylemKontrol(data.YOLCULUK_ID, data.OGRENCI_ID.Value, data.HOSTES_ID.Value, data.SERVIS_ARACI_ID.Value, data.GUZERGAH_ID.Value, data.EYLEM);
-
-                OGRENCI_SERVIS_EYLEM[] ogrenciEylem = GetOgrenciServisEylemKontrol(data.YOLCULUK_ID, data.OGRENCI_ID.Value, data.HOSTES_ID.Value, data.SERVIS_ARACI_ID.Value, data.GUZERGAH_ID.Value, "BINDI");
-
-                OGRENCI_SERVIS_EYLEM[] ogrenceEylem2 = GetOgrenciServisEylemKontrol(data.YOLCULUK_ID, data.OGRENCI_ID.Value, data.HOSTES_ID.Value, data.SERVIS_ARACI_ID.Value, data.GUZERGAH_ID.Value, "GELMEDI");              
 
                 if (ogrenciEylemTemp != null && ogrenciEylemTemp.Length > 0)
                 {                    
@@ -207,7 +199,7 @@ AND O.OGRENCI_ID = OG.ID
                 }
                 VeliBildirim(data);
 
-                OGRENCI_SERVIS_EYLEM snc = base.SaveEntity<OGRENCI_SERVIS_EYLEM>(data);
+                base.SaveEntity<OGRENCI_SERVIS_EYLEM>(data);
 
                 result.ADRES = true;
                 result.KAYIT = true;
@@ -258,8 +250,6 @@ AND O.OGRENCI_ID = OG.ID
                 Db.BeginTransaction();
 
                 COMPLEX_OGRENCI_EYLEM_KAYIT result = new COMPLEX_OGRENCI_EYLEM_KAYIT();
-
-                List<CUSTOM_SERVISIN_OGRENCILERI> listTemp = new List<CUSTOM_SERVISIN_OGRENCILERI>();
 
                 if (hataKontrol == 1)
                 {
@@ -326,12 +316,6 @@ AND O.OGRENCI_ID = OG.ID
                             Db.RollbackTransaction();
                             return result;
                         }
-                    }
-
-                    for (int i = 0; i < listTemp.Count; i++)
-                    {
-                        OGRENCI_SERVIS_EYLEM ogrenciServisEylem = listServisEylem.Find(x => x.OGRENCI_ID != listTemp[i].OGRENCI_ID);
-                        listServisEylem.Remove(ogrenciServisEylem);
                     }
 
                     for (int i = 0; i < listServisEylem.Count; i++)
@@ -415,12 +399,6 @@ AND O.OGRENCI_ID = OG.ID
                 {
                     return true;
                 }
-
-                SERVIS_ARACI data = new SERVIS_ARACI
-                {
-                    ENLEM = enlem,
-                    BOYLAM = boylam
-                };
 
                 Db.ExecuteNonQuery("UPDATE SERVIS_ARACI SET ENLEM = @ENLEM, BOYLAM = @BOYLAM, TARIH = GETDATE(), EV_OKUL = @EV_OKUL, YOLCULUK_ID = @YOLCULUK_ID WHERE ID = @ID",                    
                     new CreaParameter("ENLEM", enlem),
@@ -630,7 +608,7 @@ AND O.OGRENCI_ID = OG.ID
                             {
                             }
 
-                            VELI_BILDIRIM temp = SaveEntity<VELI_BILDIRIM>(new VELI_BILDIRIM
+                            base.SaveEntity<VELI_BILDIRIM>(new VELI_BILDIRIM
                             {
                                 AYAR_ID = 0,
                                 ID = 0,
@@ -663,7 +641,7 @@ AND O.OGRENCI_ID = OG.ID
                             {
                             }
 
-                            VELI_BILDIRIM temp = SaveEntity<VELI_BILDIRIM>(new VELI_BILDIRIM
+                            base.SaveEntity<VELI_BILDIRIM>(new VELI_BILDIRIM
                             {
                                 AYAR_ID = 0,
                                 ID = 0,
@@ -1064,7 +1042,7 @@ AND V.VELI_ID = @VELI_ID
                         {
                         }
 
-                        VELI_BILDIRIM temp = SaveEntity<VELI_BILDIRIM>(new VELI_BILDIRIM
+                        base.SaveEntity<VELI_BILDIRIM>(new VELI_BILDIRIM
                         {
                             AYAR_ID = -1,
                             ID = 0,
@@ -1134,7 +1112,7 @@ AND V.VELI_ID = @VELI_ID
                         {
                         }
 
-                        VELI_BILDIRIM temp = SaveEntity<VELI_BILDIRIM>(new VELI_BILDIRIM
+                        base.SaveEntity<VELI_BILDIRIM>(new VELI_BILDIRIM
                         {
                             AYAR_ID = -1,
                             ID = 0,
@@ -1204,7 +1182,7 @@ AND V.VELI_ID = @VELI_ID
                         {
                         }
 
-                        VELI_BILDIRIM temp = SaveEntity<VELI_BILDIRIM>(new VELI_BILDIRIM
+                        base.SaveEntity<VELI_BILDIRIM>(new VELI_BILDIRIM
                         {
                             AYAR_ID = -1,
                             ID = 0,
@@ -1274,7 +1252,7 @@ AND V.VELI_ID = @VELI_ID
                         {
                         }
 
-                        VELI_BILDIRIM temp = SaveEntity<VELI_BILDIRIM>(new VELI_BILDIRIM
+                        base.SaveEntity<VELI_BILDIRIM>(new VELI_BILDIRIM
                         {
                             AYAR_ID = -1,
                             ID = 0,
@@ -1344,7 +1322,7 @@ AND V.VELI_ID = @VELI_ID
                         {
                         }
 
-                        VELI_BILDIRIM temp = SaveEntity<VELI_BILDIRIM>(new VELI_BILDIRIM
+                        base.SaveEntity<VELI_BILDIRIM>(new VELI_BILDIRIM
                         {
                             AYAR_ID = -1,
                             ID = 0,
@@ -1414,7 +1392,7 @@ AND V.VELI_ID = @VELI_ID
                         {
                         }
 
-                        VELI_BILDIRIM temp = SaveEntity<VELI_BILDIRIM>(new VELI_BILDIRIM
+                        base.SaveEntity<VELI_BILDIRIM>(new VELI_BILDIRIM
                         {
                             AYAR_ID = -1,
                             ID = 0,
@@ -1544,7 +1522,7 @@ AND V.VELI_ID = @VELI_ID
                                         if (veliAyarlari[k].AYARLAR_ID_REF_ADI == "BILDIRIM NOTIFICATION")
                                         {
                                             OnesignalNotifications notification = new OnesignalNotifications();
-                                            bool sonuc = notification.NotificationGonder(mesaj, push, "ONESIGNAL_APP_ID", "ONESIGNAL_API_KEY");
+                                            notification.NotificationGonder(mesaj, push, "ONESIGNAL_APP_ID", "ONESIGNAL_API_KEY");
 
                                             base.SaveEntity<VELI_BILDIRIM>(new VELI_BILDIRIM
                                             {
@@ -1652,7 +1630,7 @@ AND V.VELI_ID = @VELI_ID
                                         if (veliAyarlari[k].AYARLAR_ID_REF_ADI == "BILDIRIM NOTIFICATION")
                                         {
                                             OnesignalNotifications notification = new OnesignalNotifications();
-                                            bool sonuc = notification.NotificationGonder(mesaj, push, "ONESIGNAL_APP_ID", "ONESIGNAL_API_KEY");
+                                            notification.NotificationGonder(mesaj, push, "ONESIGNAL_APP_ID", "ONESIGNAL_API_KEY");
 
                                             base.SaveEntity<VELI_BILDIRIM>(new VELI_BILDIRIM
                                             {
@@ -1759,7 +1737,7 @@ AND V.VELI_ID = @VELI_ID
                                         if (veliAyarlari[k].AYARLAR_ID_REF_ADI == "BILDIRIM NOTIFICATION")
                                         {
                                             OnesignalNotifications notification = new OnesignalNotifications();
-                                            bool sonuc = notification.NotificationGonder(mesaj, push, "ONESIGNAL_APP_ID", "ONESIGNAL_API_KEY");
+                                            notification.NotificationGonder(mesaj, push, "ONESIGNAL_APP_ID", "ONESIGNAL_API_KEY");
 
                                             base.SaveEntity<VELI_BILDIRIM>(new VELI_BILDIRIM
                                             {
@@ -1867,7 +1845,7 @@ AND V.VELI_ID = @VELI_ID
                                         if (veliAyarlari[k].AYARLAR_ID_REF_ADI == "BILDIRIM NOTIFICATION")
                                         {
                                             OnesignalNotifications notification = new OnesignalNotifications();
-                                            bool sonuc = notification.NotificationGonder(mesaj, push, "ONESIGNAL_APP_ID", "ONESIGNAL_API_KEY");
+                                            notification.NotificationGonder(mesaj, push, "ONESIGNAL_APP_ID", "ONESIGNAL_API_KEY");
 
                                             base.SaveEntity<VELI_BILDIRIM>(new VELI_BILDIRIM
                                             {
@@ -1975,7 +1953,7 @@ AND V.VELI_ID = @VELI_ID
                                         if (veliAyarlari[k].AYARLAR_ID_REF_ADI == "BILDIRIM NOTIFICATION")
                                         {
                                             OnesignalNotifications notification = new OnesignalNotifications();
-                                            bool sonuc = notification.NotificationGonder(mesaj, push, "ONESIGNAL_APP_ID", "ONESIGNAL_API_KEY");
+                                            notification.NotificationGonder(mesaj, push, "ONESIGNAL_APP_ID", "ONESIGNAL_API_KEY");
 
                                             base.SaveEntity<VELI_BILDIRIM>(new VELI_BILDIRIM
                                             {
@@ -2083,7 +2061,7 @@ AND V.VELI_ID = @VELI_ID
                                         if (veliAyarlari[k].AYARLAR_ID_REF_ADI == "BILDIRIM NOTIFICATION")
                                         {
                                             OnesignalNotifications notification = new OnesignalNotifications();
-                                            bool sonuc = notification.NotificationGonder(mesaj, push, "ONESIGNAL_APP_ID", "ONESIGNAL_API_KEY");
+                                            notification.NotificationGonder(mesaj, push, "ONESIGNAL_APP_ID", "ONESIGNAL_API_KEY");
 
                                             base.SaveEntity<VELI_BILDIRIM>(new VELI_BILDIRIM
                                             {
