@@ -215,17 +215,11 @@ AND O.OGRENCI_ID = OG.ID
 
                 if (ogrenciEylems != null && ogrenciEylems.Length > 0)
                 {
-                    List<OGRENCI> _ogrenciler = base.GetEntities<OGRENCI>("GUZERGAH_ID = @GUZERGAH_ID",
+                    List<OGRENCI> ogrenciler = base.GetEntities<OGRENCI>("GUZERGAH_ID = @GUZERGAH_ID",
                         new CreaParameter("@GUZERGAH_ID", data.GUZERGAH_ID.Value)).ToList();
-                    for (int i = 0; i < _ogrenciler.Count; i++)
+                    for (int i = 0; i < ogrenciler.Count; i++)
                     {
-
-                        IEnumerable<OGRENCI_SERVIS_EYLEM> _temp = ogrenciEylems.Where(x => x.OGRENCI_ID == _ogrenciler[i].ID && (x.EYLEM == "GELMEDI" || x.EYLEM == "INDI"));
-                        if (_temp != null && _temp.Count() > 0)
-                        {
-
-                        }
-                        else
+                        if (!ogrenciEylems.Any(x => x.OGRENCI_ID == ogrenciler[i].ID && (x.EYLEM == "GELMEDI" || x.EYLEM == "INDI")))
                         {
                             result.SERVIS_TAMAM = false;
                         }
@@ -257,17 +251,12 @@ AND O.OGRENCI_ID = OG.ID
 
                     if (ogrenciEylem != null && ogrenciEylem.Length > 0)
                     {
-                        List<OGRENCI> _ogrenciler = base.GetEntities<OGRENCI>("GUZERGAH_ID = @GUZERGAH_ID",
+                        List<OGRENCI> ogrenciler = base.GetEntities<OGRENCI>("GUZERGAH_ID = @GUZERGAH_ID",
                         new CreaParameter("@GUZERGAH_ID", guzergahId)).ToList();
 
-                        for (int i = 0; i < _ogrenciler.Count; i++)
+                        for (int i = 0; i < ogrenciler.Count; i++)
                         {
-                            IEnumerable<OGRENCI_SERVIS_EYLEM> _temp = ogrenciEylem.Where(x => x.OGRENCI_ID == _ogrenciler[i].ID);
-                            if (_temp != null && _temp.Count() > 0)
-                            {
-
-                            }
-                            else
+                            if (!ogrenciEylem.Any(x => x.OGRENCI_ID == ogrenciler[i].ID))
                             {
                                 result.ADRES = false;
                                 result.KAYIT = false;
@@ -320,12 +309,12 @@ AND O.OGRENCI_ID = OG.ID
 
                     for (int i = 0; i < listServisEylem.Count; i++)
                     {
-                        OGRENCI_SERVIS_EYLEM result_ogrenciServisEylem = listServisEylem[i];
+                        OGRENCI_SERVIS_EYLEM ogrenciServisEylem = listServisEylem[i];
                         if (enlem != 0 && boylam != 0)
                         {
                             OGRENCI_OKUL_VARISLAR[] temp = base.GetEntities<OGRENCI_OKUL_VARISLAR>("OKUL_VARISLAR_ID = @OKUL_VARISLAR_ID AND OGRENCI_ID = @OGRENCI_ID",
                             new CreaParameter("OKUL_VARISLAR_ID", okvID),
-                            new CreaParameter("OGRENCI_ID", result_ogrenciServisEylem.OGRENCI_ID));
+                            new CreaParameter("OGRENCI_ID", ogrenciServisEylem.OGRENCI_ID));
 
                             if (temp == null || temp.Length == 0)
                             {
@@ -333,20 +322,20 @@ AND O.OGRENCI_ID = OG.ID
                                 {
                                     BILDIRIM_ID = 1,
                                     LS_FIRMA_ID = LsSession.LS_FIRMA_ID,
-                                    OGRENCI_ID = result_ogrenciServisEylem.OGRENCI_ID,
+                                    OGRENCI_ID = ogrenciServisEylem.OGRENCI_ID,
                                     OKUL_VARISLAR_ID = okvID
                                 });
                             }
                         }
 
-                        result_ogrenciServisEylem.ID = 0;
-                        result_ogrenciServisEylem.EYLEM = "INDI";
-                        result_ogrenciServisEylem.ISLEM_TARIHI = DateTime.Now;
-                        result_ogrenciServisEylem.OKUL_VARISLAR_ID = okvID;
-                        result_ogrenciServisEylem.EV_OKUL = 1;
+                        ogrenciServisEylem.ID = 0;
+                        ogrenciServisEylem.EYLEM = "INDI";
+                        ogrenciServisEylem.ISLEM_TARIHI = DateTime.Now;
+                        ogrenciServisEylem.OKUL_VARISLAR_ID = okvID;
+                        ogrenciServisEylem.EV_OKUL = 1;
 
-                        VeliBildirim(result_ogrenciServisEylem);
-                        base.SaveEntity<OGRENCI_SERVIS_EYLEM>(result_ogrenciServisEylem);
+                        VeliBildirim(ogrenciServisEylem);
+                        base.SaveEntity<OGRENCI_SERVIS_EYLEM>(ogrenciServisEylem);
 
                         SetOgrenciIslemTamamlandi(null, yolculukId);
                     }
