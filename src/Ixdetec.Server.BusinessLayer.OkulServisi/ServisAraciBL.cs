@@ -380,7 +380,7 @@ AND O.OGRENCI_ID = OG.ID
             }
         }
 
-        public bool SaveServisAraciKonum(int servisAraciId, double enlem, double boylam, int guzergaId, int evOkul, string yolculukId)
+        public bool SaveServisAraciKonum(int servisAraciId, double enlem, double boylam, int guzergahId, int evOkul, string yolculukId)
         {
             try
             {

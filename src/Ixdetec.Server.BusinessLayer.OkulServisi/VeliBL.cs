@@ -337,13 +337,13 @@ namespace Ixdetec.Server.BusinessLayer.OkulServisi
         {
             try
             {
-                IDataReader drr = Db.GetDataReader("SELECT * FROM IXDETEC.DBO.LS_KULLANICI AS SHV WHERE SHV.IPTAL_TARIHI IS NULL AND SHV.ID = @ID", new CreaParameter("ID", LsSession.KULLANICI_ID));
+                IDataReader dr = Db.GetDataReader("SELECT * FROM IXDETEC.DBO.LS_KULLANICI AS SHV WHERE SHV.IPTAL_TARIHI IS NULL AND SHV.ID = @ID", new CreaParameter("ID", LsSession.KULLANICI_ID));
                 string sifreDB = string.Empty;
-                if (drr.Read())
+                if (dr.Read())
                 {
-                    sifreDB = (drr["SIFRE"] == DBNull.Value ? "" : (string)drr["SIFRE"]);
+                    sifreDB = (dr["SIFRE"] == DBNull.Value ? "" : (string)dr["SIFRE"]);
                 }
-                drr.Close();
+                dr.Close();
                 Db.CloseConnection();
 
                 if (string.IsNullOrEmpty(sifreDB) || sifreDB != eskiSifre)

@@ -9,7 +9,7 @@ namespace Ixdetec.Server.IBusinessLayer.IOkulServisi
         COMPLEX_OGRENCI_EYLEM_KAYIT SaveOgrenciServisEylem(OGRENCI_SERVIS_EYLEM data);
         COMPLEX_OGRENCI_EYLEM_KAYIT SaveTopluVaris(string yolculukId, double enlem, double boylam, int guzergahId, int hataKontrol);
         OGRENCI_SERVIS_EYLEM[] GetOgrenciServisEylemKontrol(string yolculukId, int ogrenciId, int hostesId, int servisId, int guzergahId, string eylem);
-        bool SaveServisAraciKonum(int servisAraciId, double enlem, double boylam, int guzergaId, int evOkul, string yolculukId);
+        bool SaveServisAraciKonum(int servisAraciId, double enlem, double boylam, int guzergahId, int evOkul, string yolculukId);
         bool SaveVarislarAdreslerKayit(OKUL_VARISLAR data);
         CUSTOM_SERVISIN_OGRENCILERI[] GetServisAracindakiOgrenciler(string yolculukId, int guzergahId);
         bool SaveOgrenciResim(int ogrenciId, string resim);
