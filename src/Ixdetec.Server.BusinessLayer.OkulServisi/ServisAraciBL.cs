@@ -126,11 +126,11 @@ AND O.OGRENCI_ID = OG.ID
 
                 COMPLEX_OGRENCI_EYLEM_KAYIT result = new COMPLEX_OGRENCI_EYLEM_KAYIT();
 
-                OGRENCI_SERVIS_EYLEM[] ogrenciEylemTemp = GetOgrenciServisEylemKontrol(data.YOLCULUK_ID, data.OGRENCI_ID.Value, data.HOSTES_ID.Value, data.SERVIS_ARACI_ID.Value, data.GUZERGAH_ID.Value, data.EYLEM);
+                OGRENCI_SERVIS_EYLEM[] kayitliEylem = GetOgrenciServisEylemKontrol(data.YOLCULUK_ID, data.OGRENCI_ID.Value, data.HOSTES_ID.Value, data.SERVIS_ARACI_ID.Value, data.GUZERGAH_ID.Value, data.EYLEM);
 
-                if (ogrenciEylemTemp != null && ogrenciEylemTemp.Length > 0)
+                if (kayitliEylem != null && kayitliEylem.Length > 0)
                 {                    
-                    for (int i = 0; i < ogrenciEylemTemp.Length; i++)
+                    for (int i = 0; i < kayitliEylem.Length; i++)
                     {
                         Db.ExecuteNonQuery("DELETE OGRENCI_SERVIS_EYLEM WHERE YOLCULUK_ID = @YOLCULUK_ID AND OGRENCI_ID=@OGRENCI_ID",
                              new CreaParameter("YOLCULUK_ID", data.YOLCULUK_ID),
